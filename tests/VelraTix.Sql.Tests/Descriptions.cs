@@ -28,17 +28,22 @@ namespace VelraTix.Sql.Tests
         private static string Text(SqlServerStandIn standIn) => $"Data Source=127.0.0.1,{standIn.Port};User ID=sa;Password=x;Encrypt=False";
     }
 
-    /// <summary>The descriptions a caller hands in.</summary>
+    /// <summary>The connection settings a caller hands in.</summary>
     public record Params(string SqlName, string DataPath, string ConnectionString, string AdminConnectionString) : ISqlParams;
 
+    /// <summary>A primary or unique key.</summary>
     public record Key(string Name, params string[] Columns) : IConstraint;
 
+    /// <summary>A foreign key.</summary>
     public record ForeignKey(string Name, Rule DeleteRule, Rule UpdateRule, string[] Columns, string RelatedTable, string[] RelatedColumns) : IForeignKey;
 
+    /// <summary>A column of a full-text index.</summary>
     public record FreeTextColumn(string Name, SqlDbType DBType, string FreeTextSearchTypeColumn, FreeTextSearchLanguages FreeTextSearchLanguage) : IFreeTextColumnInfo;
 
+    /// <summary>The table a procedure returns.</summary>
     public record ReturnInfo(string TableName) : IReturnInfo;
 
+    /// <summary>A table column or procedure parameter.</summary>
     public class Column : ISqlColumnInfo
     {
         public string Name { get; set; }

@@ -3,6 +3,7 @@ using Xunit;
 
 namespace VelraTix.Sql.Tests
 {
+    /// <summary>Creating the database, the catalog checks, the advanced params and the error path.</summary>
     public class FirstJobsTests : StandInTest
     {
         [Fact]

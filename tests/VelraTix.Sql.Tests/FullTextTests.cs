@@ -3,6 +3,7 @@ using Xunit;
 
 namespace VelraTix.Sql.Tests
 {
+    /// <summary>Full-text search.</summary>
     public class FullTextTests : StandInTest
     {
         [Fact]

@@ -3,6 +3,7 @@ using Xunit;
 
 namespace VelraTix.Sql.Tests
 {
+    /// <summary>Stored procedures.</summary>
     public class ProcedureTests : StandInTest
     {
         private static readonly Column[] Inputs =

@@ -3,6 +3,7 @@ using Xunit;
 
 namespace VelraTix.Sql.Tests
 {
+    /// <summary>Tables, columns, keys and indexes.</summary>
     public class SchemaTests : StandInTest
     {
         private static readonly Column Note = new Column { Name = "Note", DBType = SqlDbType.NVarChar, MaxLength = 50, AllowDBNull = true, DefaultValue = "it's" };

@@ -2,6 +2,7 @@ using Xunit;
 
 namespace VelraTix.Sql.Tests
 {
+    /// <summary>Backup, index upkeep, size and types.</summary>
     public class UpkeepTests : StandInTest
     {
         [Fact]
