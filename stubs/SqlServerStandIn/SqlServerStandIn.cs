@@ -76,7 +76,7 @@ namespace VelraTix.Sql
                     {
                         0x12 => PreloginReply,
                         0x10 => LoginReply,
-                        0x01 => Answer(Encoding.Unicode.GetString(message, Headers(message), message.Length - Headers(message)), 0xFD),
+                        0x01 => Answer(Encoding.Unicode.GetString(message[Headers(message)..]), 0xFD),
                         0x03 => Answer(RpcStatement(message), 0xFE),
                         0x06 => Done(0xFD, 0x20),
                         _ => Done(0xFD, 0)
