@@ -4,7 +4,7 @@ using Xunit;
 namespace VelraTix.Sql.Tests
 {
     /// <summary>Creating the database, the catalog checks, the advanced params and the error path.</summary>
-    public class FirstJobsTests : StandInTest
+    public class DatabaseTests : StandInTest
     {
         [Fact]
         public void CreateAndIsCreatedGoOverTheAdminConnection()
